@@ -1,0 +1,7 @@
+#pragma warning disable CA1416
+namespace Garrivex
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}
