@@ -11,10 +11,12 @@ using System.IO;
 using System.Diagnostics;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
+using System.Windows.Media.Imaging;
 using Microsoft.Win32;
 
 namespace Garrivex;
@@ -29,7 +31,22 @@ public partial class MainWindow : Window {
     LauncherState _state = LauncherState.Load();
     ClientInstallation? _client;
 
-    public MainWindow() => InitializeComponent();
+    public MainWindow() {
+        InitializeComponent();
+        // A missing, malformed or invalid launcher.json leaves _brand null, which the handlers'
+        // guards expect.
+        try {
+            _brand = LauncherBrand.Load();
+        } catch (Exception ex) when (ex is IOException or InvalidDataException or JsonException) {
+            ActionStatus.Text = ex.Message;
+            return;
+        }
+        Title = BrandLabel.Text = _brand.Product;
+        RealmTitle.Text = _brand.Realm;
+        Artwork.Source = new BitmapImage(new Uri(Path.Combine(AppContext.BaseDirectory, _brand.Artwork)));
+        _client = ClientInstallation.Find(_state.GameFolder) ?? ClientInstallation.Detect();
+        RefreshClient();
+    }
 
     [DllImport("dwmapi.dll")]
     static extern int DwmSetWindowAttribute(nint window, int attribute, ref int value, int size);
