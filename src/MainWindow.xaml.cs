@@ -186,7 +186,7 @@ public partial class MainWindow : Window {
             }
 
             var nextState = new LauncherState(discovered?.Folder,
-                host == _brand!.PortalHost ? null : host);
+                string.Equals(host, _brand!.PortalHost, StringComparison.OrdinalIgnoreCase) ? null : host);
             // Save runs before any field is replaced. If it throws, the old state and client stay
             // in effect.
             nextState.Save();
